@@ -345,7 +345,7 @@ namespace ImageViewer
                 filename = OpenNETCF.Win32.Registry.ClassesRoot.OpenSubKey(@"\imvfile\Shell\Open\Filename").GetValue("").ToString();
                 if (filename == string.Empty || filename == "null")
                 {
-                    filename = System.Reflection.Assembly.GetExecutingAssembly().GetName().CodeBase;
+                    filename = System.Reflection.Assembly.GetExecutingAssembly().Location;
                     filename = Path.GetDirectoryName(filename);
                     filename = Path.Combine(filename, "config.imv");
                 }
