@@ -146,6 +146,7 @@ namespace ImageViewer
             this.toolBar.Buttons.Add(this.toolBarButtonFit);
             this.toolBar.Buttons.Add(this.sep2);
             this.toolBar.Buttons.Add(this.toolBarButtonMove);
+            this.toolBar.Dock = System.Windows.Forms.DockStyle.Bottom;
             this.toolBar.ImageList = this.imageList;
             this.toolBar.ButtonClick += new System.Windows.Forms.ToolBarButtonClickEventHandler(this.toolBar_ButtonClick);
             this.sep0.Style = System.Windows.Forms.ToolBarButtonStyle.Separator;
@@ -189,9 +190,9 @@ namespace ImageViewer
             this.FormBorderStyle = System.Windows.Forms.FormBorderStyle.None;
             this.BackColor = System.Drawing.SystemColors.ActiveCaption;
             this.ClientSize = new System.Drawing.Size(208, 265);
+            this.Controls.Add(this.toolBar);
             this.Controls.Add(this.panMain);
             this.Controls.Add(this.label1);
-            this.Controls.Add(this.toolBar);
             this.Location = new System.Drawing.Point(0, 120);
             this.MaximizeBox = false;
             this.MinimizeBox = false;
@@ -397,7 +398,7 @@ namespace ImageViewer
                 MessageBox.Show("Error reading configuration file.");
             }
             panMain.Top = titleBarWidth;
-            panMain.Height = this.Height - titleBarWidth;
+            panMain.Height = this.Height - titleBarWidth - toolBar.Height;
             panMain.Width = this.Width;
 
             hScrollBar.Top = panMain.Height - hScrollBar.Height;
