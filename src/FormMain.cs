@@ -214,6 +214,8 @@ namespace ImageViewer
 
         private void menuZoom25_Click(object sender, System.EventArgs e)
         {
+            if (picMain.Image == null)
+                return;
             picMain.Height = picMain.Image.Height / 4;
             picMain.Width = picMain.Image.Width / 4;
             relocate();
@@ -221,6 +223,8 @@ namespace ImageViewer
 
         private void menuZoom50_Click(object sender, System.EventArgs e)
         {
+            if (picMain.Image == null)
+                return;
             picMain.Height = picMain.Image.Height / 2;
             picMain.Width = picMain.Image.Width / 2;
             relocate();
@@ -228,6 +232,8 @@ namespace ImageViewer
 
         private void menuZoom100_Click(object sender, System.EventArgs e)
         {
+            if (picMain.Image == null)
+                return;
             picMain.Height = picMain.Image.Height;
             picMain.Width = picMain.Image.Width;
             relocate();
@@ -235,6 +241,8 @@ namespace ImageViewer
 
         private void menuZoom200_Click(object sender, System.EventArgs e)
         {
+            if (picMain.Image == null)
+                return;
             picMain.Height = picMain.Image.Height * 2;
             picMain.Width = picMain.Image.Width * 2;
             relocate();
@@ -242,6 +250,8 @@ namespace ImageViewer
 
         private void menuZoom400_Click(object sender, System.EventArgs e)
         {
+            if (picMain.Image == null)
+                return;
             picMain.Height = picMain.Image.Height * 4;
             picMain.Width = picMain.Image.Width * 4;
             relocate();
@@ -250,6 +260,8 @@ namespace ImageViewer
 
         private void menuItemFit_Click(object sender, System.EventArgs e)
         {
+            if (picMain.Image == null)
+                return;
             float ratioH, ratioV;
             ratioH = (float)picMain.Image.Height / (float)picMain.Image.Width;
             ratioV = (float)this.panMain.Height / (float)this.panMain.Width;
@@ -343,7 +355,7 @@ namespace ImageViewer
             string fileToRead;
             try
             {
-                filename = OpenNETCF.Win32.Registry.ClassesRoot.OpenSubKey(@"\imvfile\Shell\Open\Filename").GetValue("").ToString();
+                filename = Convert.ToString(OpenNETCF.Win32.Registry.ClassesRoot.OpenSubKey(@"\imvfile\Shell\Open\Filename")?.GetValue(""));
                 if (filename == string.Empty || filename == "null")
                 {
                     filename = System.Reflection.Assembly.GetExecutingAssembly().Location;
@@ -355,7 +367,10 @@ namespace ImageViewer
                 fileToRead = InputFileStream.ReadLine();
                 try
                 {
+                    Image oldImage = picMain.Image;
                     picMain.Image = new Bitmap(fileToRead);
+                    if (oldImage != null)
+                        oldImage.Dispose();
                     menuZoom100_Click(null, null);
                 }
                 catch

@@ -69,7 +69,8 @@ namespace ImageViewer.Tests
         {
             if (form != null)
                 form.Dispose();
-            Microsoft.Win32.Registry.ClassesRoot.CreateSubKey(@"imvfile\Shell\Open\Filename").SetValue("", filename);
+            if (filename != null)
+                Microsoft.Win32.Registry.ClassesRoot.CreateSubKey(@"imvfile\Shell\Open\Filename").SetValue("", filename);
             form = new FormMain();
             form.Show();
             Pump();
@@ -164,11 +165,15 @@ namespace ImageViewer.Tests
         public void TitleStripTakesTheCaptionColourOfTheFocus()
         {
             Show(Imv(Png(40, 20)));
+            Image first = Get<PictureBox>("picMain").Image;
 
             Raise(form, "OnLostFocus", EventArgs.Empty);
             Assert.Equal(SystemColors.InactiveCaption, form.BackColor);
             Raise(form, "OnGotFocus", EventArgs.Empty);
             Assert.Equal(SystemColors.ActiveCaption, form.BackColor);
+            // the picture read at the earlier focus is released
+            Assert.NotSame(first, Get<PictureBox>("picMain").Image);
+            Assert.Throws<ArgumentException>(() => first.Width);
         }
 
         [Fact]
@@ -183,6 +188,7 @@ namespace ImageViewer.Tests
         [Theory]
         [InlineData("null")]
         [InlineData("")]
+        [InlineData(null)]
         public void WithoutAFileNameConfigImvBesideTheProgramIsRead(string filename)
         {
             Directory.SetCurrentDirectory(Path.GetDirectoryName(typeof(FormMain).Assembly.Location));
@@ -204,6 +210,11 @@ namespace ImageViewer.Tests
             Assert.Equal(new Rectangle(10, 30, 250, 300), form.Bounds);
             Assert.False(Get<HScrollBar>("hScrollBar").Visible);
             Assert.Equal(24, Get<Panel>("panMain").Top);
+
+            Size size = PictureSize;
+            foreach (string item in new[] { "menuZoom400", "menuZoom200", "menuZoom100", "menuZoom50", "menuZoom25", "menuItemFit" })
+                Get<MenuItem>(item).PerformClick();
+            Assert.Equal(size, PictureSize);
         }
 
         [Fact]
