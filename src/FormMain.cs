@@ -34,7 +34,7 @@ namespace ImageViewer
         private OpenFileDialog openFileDialog;
         private ToolBarButton toolBarButtonFit;
         private Point mouse_offset;
-        private int titleBarWidth;
+        private int titleBarHeight;
         private string filename = string.Empty;
         private Label label1;
         private MenuItem menuItemZin;
@@ -404,7 +404,7 @@ namespace ImageViewer
                     this.picCorner.Hide();
                 }
 
-                titleBarWidth = Convert.ToInt32(InputFileStream.ReadLine().Trim());
+                titleBarHeight = Convert.ToInt32(InputFileStream.ReadLine().Trim());
                 InputFileStream.Close();
             }
             catch
@@ -412,8 +412,8 @@ namespace ImageViewer
                 noLoad = true;
                 MessageBox.Show("Error reading configuration file.");
             }
-            panMain.Top = titleBarWidth;
-            panMain.Height = this.Height - titleBarWidth - toolBar.Height;
+            panMain.Top = titleBarHeight;
+            panMain.Height = this.Height - titleBarHeight - toolBar.Height;
             panMain.Width = this.Width;
 
             hScrollBar.Top = panMain.Height - hScrollBar.Height;
