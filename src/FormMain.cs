@@ -263,17 +263,17 @@ namespace ImageViewer
             if (picMain.Image == null)
                 return;
             float ratioH, ratioV;
-            ratioH = (float)picMain.Image.Height / (float)picMain.Image.Width;
-            ratioV = (float)this.panMain.Height / (float)this.panMain.Width;
+            ratioH = (float)picMain.Image.Height / picMain.Image.Width;
+            ratioV = (float)this.panMain.Height / this.panMain.Width;
             if(ratioH >= ratioV)
             {
                 picMain.Height = this.panMain.Height;
-                picMain.Width = (int)((float)picMain.Height / ratioH);
+                picMain.Width = (int)(picMain.Height / ratioH);
             }
             else
             {
                 picMain.Width = this.panMain.Width;
-                picMain.Height = (int)((float)picMain.Width * ratioH);
+                picMain.Height = (int)(picMain.Width * ratioH);
             }
             relocate();
         }
