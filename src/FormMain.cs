@@ -262,18 +262,18 @@ namespace ImageViewer
         {
             if (picMain.Image == null)
                 return;
-            float ratioH, ratioV;
-            ratioH = (float)picMain.Image.Height / picMain.Image.Width;
-            ratioV = (float)this.panMain.Height / this.panMain.Width;
-            if(ratioH >= ratioV)
+            float imageRatio, panelRatio;
+            imageRatio = (float)picMain.Image.Height / picMain.Image.Width;
+            panelRatio = (float)this.panMain.Height / this.panMain.Width;
+            if(imageRatio >= panelRatio)
             {
                 picMain.Height = this.panMain.Height;
-                picMain.Width = (int)(picMain.Height / ratioH);
+                picMain.Width = (int)(picMain.Height / imageRatio);
             }
             else
             {
                 picMain.Width = this.panMain.Width;
-                picMain.Height = (int)(picMain.Width * ratioH);
+                picMain.Height = (int)(picMain.Width * imageRatio);
             }
             relocate();
         }
