@@ -381,8 +381,7 @@ namespace ImageViewer
 
                 string[] cfgCoordinate;
                 int cfgScrollbar;
-                string cfgCoordString = InputFileStream.ReadLine();
-                cfgCoordinate = cfgCoordString.Split(',');
+                cfgCoordinate = InputFileStream.ReadLine().Split(',');
                 Left = Convert.ToInt32(cfgCoordinate[0]);
                 Top = Convert.ToInt32(cfgCoordinate[1]);
                 Width = Convert.ToInt32(cfgCoordinate[2]);
